@@ -12,7 +12,7 @@ namespace Dornebex.Noah.Lib
         /// <summary>
         /// canvasIndex is nullable, so callers may leave the insertion position unspecified.
         /// </summary>
-        void Install(Canvas canvas, AnotationsFile anotations, int? canvasIndex);      
+        void Install(Canvas canvas, AnotationsFile anotations = null, int? canvasIndex = null);      
         void Delete(Canvas canvas, AnotationsFile anotations);
         void Redraw();
         IEnumerable<AnotationPoint> EnumeratePoints();

@@ -1,10 +1,9 @@
-using System.Windows;
-using System.Windows.Controls;
+using System;
 using System.Windows.Input;
 
 namespace Dornebex.Noah.Lib.Anotations.Editors
 {
-    public delegate void EditorFigureFinished(IAnotationObject figure);
+    public delegate void EditorFigureFinished(object sender, EventArgs e);
 
     /// <summary>
     /// Contract shared by the annotation editors; the host forwards its canvas mouse events here
@@ -12,20 +11,9 @@ namespace Dornebex.Noah.Lib.Anotations.Editors
     /// </summary>
     public interface IEditor
     {
-
-        void Edit(IAnotationObject anotationObject);
-
         void Reset();
 
         event EditorFigureFinished Finished;
-
-        AnotationsFile Anotations { get; set; }
-
-
-        /// <summary>
-        /// Returns true when a marking was found at the position and editing started.
-        /// </summary>
-        bool TryEdit(Point position);
 
         void MouseLeftDown(object sender, MouseButtonEventArgs e);
 

@@ -10,24 +10,6 @@ using Dornebex.Noah.Lib.Tools;
 
 namespace Dornebex.Noah.Lib.Anotations.Editors
 {
-    public delegate void EditorFigureFinished(object sender, EventArgs e);
-
-    public interface IEditor
-    {
-        void MouseLeftDown(object sender, MouseButtonEventArgs e);
-        void MouseLeftUp(object sender, MouseButtonEventArgs e);
-        void MouseRightDown(object sender, MouseButtonEventArgs e);
-        void MouseRightUp(object sender, MouseButtonEventArgs e);
-        void MouseMove(object sender, MouseEventArgs e);
-        void Reset();
-        event EditorFigureFinished Finished;
-    }
-
-    public interface IEditorNeedZoomAndPanBehavior
-    {
-        IZoomAndPanBehavior ZoomAndPanBehavior { get; set; }
-    }
-
     /// <summary>
     /// Draws one freehand stroke on Container while the left button is held, then raises Finished.
     /// GetAnotationPath turns that stroke into a simplified point list.

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Dornebex.Noah.Lib.Messaging;
 using Dornebex.Noah.Lib.Serialization;
 using Dornebex.Noah.Lib.Tools;
 using Point = System.Windows.Point;

@@ -15,6 +15,14 @@ namespace Dornebex.Noah.Lib.Tools.BBCode
         string ToString(bool plainText);
     }
 
+    public interface IBBCodeNode
+    {
+    }
+
+    public interface IBBCodeNodeTag : IBBCodeNode
+    {
+    }
+
     public interface IBBCodeContainer : IBBCodeNodeTag
     {
         List<IBBCodeNode> Children { get; set; }
