@@ -347,7 +347,7 @@ namespace Dornebex.Noah.Lib
                 case 2: return p => new AnotationPoint(width - p.X, p.Y);
                 case 3: return p => new AnotationPoint(width - p.X, height - p.Y);
                 case 4: return p => new AnotationPoint(p.X, height - p.Y);
-                case 5: return p => new AnotationPoint(p.Y,  width - p.X);
+                case 5: return p => new AnotationPoint(p.Y, p.X);
                 case 6: return p => new AnotationPoint(height - p.Y, p.X);
                 case 7: return p => new AnotationPoint(height - p.Y, width - p.X);
                 case 8: return p => new AnotationPoint(p.Y, width - p.X);

@@ -73,9 +73,8 @@ namespace Dornebex.Noah.Lib.RawPrinter
                 var cr = codeProvider.CompileAssemblyFromSource(cp, code);
                 compileErrors = cr.Errors;
 
-                // Warnings also count as entries in Errors, so any warning fails the compile even
-                // though TreatWarningsAsErrors is false.
-                if (cr.Errors.Count > 0)
+                // Errors also holds the warnings, which stay there for the caller; only errors fail.
+                if (cr.Errors.HasErrors)
                     return false;
 
                 var assembly = cr.CompiledAssembly;

@@ -250,9 +250,8 @@ namespace Dornebex.Noah.Lib.RawPrinter
                 // Center aligned
                 // ZPL: center alignment requires specifying width for the field block ^FB
                 string ML = maxLines.ToString(); if (maxLines == 0) ML = "";
-                // The centered branch ignores verticalOffset, and ^FB does the horizontal
-                // centering inside width.
-                WriteFieldOrigin(x, y, 0);
+                // ^FB does the horizontal centering inside width.
+                WriteFieldOrigin(x, y + verticalOffset, 0);
                 WriteLine($"^FB{width},{ML},0,C,0");
             }
 

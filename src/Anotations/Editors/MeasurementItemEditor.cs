@@ -47,7 +47,8 @@ namespace Dornebex.Noah.Lib.Anotations.Editors
         #region MouseLeftDown
         public void MouseLeftDown(object sender, MouseButtonEventArgs e)
         {
-            // Unlike the other editors, this one reacts to any mouse button, not only the left.
+            if (e.ChangedButton == MouseButton.Left)
+            {
             e.Handled = true;
             this.Reset();
             var position = e.GetPosition(this.Container);
@@ -61,16 +62,18 @@ namespace Dornebex.Noah.Lib.Anotations.Editors
             this.measurementItem.UpdateFigure(false);
             this.Container.Children.Add(this.measurementItem.Figure);
             this.StartDrawing();
+            }
         }
         #endregion
         #region MouseLeftUp
         public void MouseLeftUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.ChangedButton == MouseButton.Left)
+            {
                 if (this.isDrawing)
                 {
                     e.Handled = true;
                     var position = e.GetPosition(this.Container);
-                    // Every button release ends the drag, whichever button it is.
                     var point = this.measurementItem.Points[this.measurementItem.Points.Count - 1];
                     point.X = System.Math.Round(position.X, 2);
                     point.Y = System.Math.Round(position.Y, 2);
@@ -78,6 +81,7 @@ namespace Dornebex.Noah.Lib.Anotations.Editors
                     
                     StopDrawing();
                 }
+            }
         }
         #endregion
         #region MouseRightDown
