@@ -15,6 +15,7 @@ namespace Dornebex.Noah.Lib.Tests
         private class Sample : ICustomXmlSerializer
         {
             public int Width;
+            public int Count;
             public double Size;
             public AnotationPoint Origin;
             public List<AnotationPoint> Points;
@@ -24,6 +25,7 @@ namespace Dornebex.Noah.Lib.Tests
             public void Serialize(CustomXmlSerializer xml)
             {
                 xml.WriteAttributeInteger("width", Width);
+                xml.WriteInteger("count", Count);
                 xml.WriteDouble("size", Size, 2);
                 xml.WriteObject("origin", Origin);
                 xml.WriteEnumerable("points", Points, item => item.Serialize(xml), itemElementName: "p");
@@ -32,6 +34,7 @@ namespace Dornebex.Noah.Lib.Tests
             public void Deserialize(CustomXmlDeserializer xml, XmlNode node)
             {
                 Width = xml.ReadAttributeInteger("width", node) ?? -1;
+                Count = xml.ReadInteger32("count", node) ?? -1;
                 Size = xml.ReadDouble("size", node) ?? -1;
                 Origin = xml.ReadObject<AnotationPoint>("origin", node);
                 Points = xml.DeserializeEnumerable("points", "p", node, itemNode =>
@@ -51,6 +54,7 @@ namespace Dornebex.Noah.Lib.Tests
             var sample = new Sample
             {
                 Width = 800,
+                Count = 3,
                 Size = 16.456,
                 Origin = new AnotationPoint(10, 20.5),
                 Points = new List<AnotationPoint> { new AnotationPoint(1, 2), new AnotationPoint(0.1, 1e-7) },
@@ -62,6 +66,7 @@ namespace Dornebex.Noah.Lib.Tests
             var copy = new CustomXmlDeserializer(xml.GetXml()).Deserialize<Sample>();
 
             Assert.Equal(800, copy.Width);
+            Assert.Equal(3, copy.Count);
             Assert.Equal(16.46, copy.Size);
             Assert.Equal(new AnotationPoint(10, 20.5), copy.Origin);
             Assert.Equal(sample.Points, copy.Points);
