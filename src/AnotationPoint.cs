@@ -1,4 +1,3 @@
-using System;
 using System.ComponentModel;
 using System.Xml;
 using Dornebex.Noah.Lib.Serialization;
@@ -56,8 +55,7 @@ namespace Dornebex.Noah.Lib
 
         public System.Windows.Point GetPoint() => new System.Windows.Point(X, Y);
 
-        public double Distance(AnotationPoint other) =>
-            Math.Sqrt((other.X - X) * (other.X - X) + (other.Y - Y) * (other.Y - Y));
+        public double Distance(AnotationPoint other) => AnotationMeasurement.GetPixelDistance(this, other);
 
         public override bool Equals(object obj) => obj is AnotationPoint other && other.X == X && other.Y == Y;
 

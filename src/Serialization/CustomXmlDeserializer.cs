@@ -80,12 +80,9 @@ namespace Dornebex.Noah.Lib.Serialization
                 return null;
             }
             var result = new List<T>();
-            foreach (XmlNode item in list.ChildNodes)
+            foreach (XmlNode item in list.SelectNodes(itemElementName))
             {
-                if (item.NodeType == XmlNodeType.Element && item.Name == itemElementName)
-                {
-                    result.Add(readItem(item));
-                }
+                result.Add(readItem(item));
             }
             return result;
         }

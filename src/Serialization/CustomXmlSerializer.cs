@@ -80,14 +80,10 @@ namespace Dornebex.Noah.Lib.Serialization
 
         /// <summary>
         /// Writes a list element holding one itemElementName element per item; writeItem writes
-        /// inside that element. A null list writes nothing.
+        /// inside that element.
         /// </summary>
         public void WriteEnumerable<T>(string name, IEnumerable<T> items, Action<T> writeItem, string itemElementName)
         {
-            if (items == null)
-            {
-                return;
-            }
             writer.WriteStartElement(name);
             foreach (var item in items)
             {

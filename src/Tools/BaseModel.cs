@@ -49,16 +49,9 @@ namespace Dornebex.Noah.Lib.Tools
             }
         }
 
-        /// <summary>
-        /// A null or empty name gives the messages of every property.
-        /// </summary>
         public IEnumerable GetErrors(string propertyName)
         {
-            if (string.IsNullOrEmpty(propertyName))
-            {
-                return errors.Values.SelectMany(x => x).ToList();
-            }
-            return errors.TryGetValue(propertyName, out var messages) ? messages.ToList() : new List<string>();
+            return errors.TryGetValue(propertyName ?? string.Empty, out var messages) ? messages.ToList() : new List<string>();
         }
     }
 }

@@ -21,9 +21,9 @@ namespace Dornebex.Noah.Lib.Tools
             this.execute = execute;
         }
 
-        public bool CanExecute(object parameter) => canExecute?.Invoke(parameter) ?? true;
+        public bool CanExecute(object parameter) => canExecute(parameter);
 
-        public void Execute(object parameter) => execute?.Invoke(parameter);
+        public void Execute(object parameter) => execute(parameter);
 
         public void AddPropertyDependency(string propertyName, INotifyPropertyChanged source)
         {
