@@ -48,8 +48,8 @@ namespace Dornebex.Noah.Lib.DataDefinitionInput
                     if (items != null)
                     {
                         items.CollectionChanged += Items_CollectionChanged;
-                        // The handler is called by hand so AllowAddItems is re-raised for the new
-                        // collection. The handler ignores the null event args.
+                        // The handler is called by hand so AllowAddItems is re-raised and ItemsCount
+                        // recounted for the new collection. The handler ignores the null event args.
                         Items_CollectionChanged(items, null);
                     }
                     RaisePropertyChanged(nameof(Items));
@@ -384,16 +384,16 @@ namespace Dornebex.Noah.Lib.DataDefinitionInput
         {
             if (Items != null)
             {
-                // Counts the items that parsed in the active mode. If no mode flag is set,
-                // ItemsCount keeps its previous value.
-                if (ValidateAsDecimal)
-                {
-                    var itemsCounting = Items.Where(x => x.DecimalValue != null);
-                    ItemsCount = itemsCounting.Count();
-                }
-                else if (ValidateAsInteger)
+                // Counts the items that parsed in the active mode, taken in Validate's order. If no
+                // mode flag is set, ItemsCount keeps its previous value.
+                if (ValidateAsInteger)
                 {
                     var itemsCounting = Items.Where(x => x.IntValue != null);
+                    ItemsCount = itemsCounting.Count();
+                }
+                else if (ValidateAsDecimal)
+                {
+                    var itemsCounting = Items.Where(x => x.DecimalValue != null);
                     ItemsCount = itemsCounting.Count();
                 }
                 else if (ValidateAsDate)
@@ -437,6 +437,7 @@ namespace Dornebex.Noah.Lib.DataDefinitionInput
         private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             RaisePropertyChanged(nameof(AllowAddItems));
+            OnAfterValidateItem(null);
         }
 
         public string GetValue(out bool hasErrors)
@@ -785,12 +786,12 @@ namespace Dornebex.Noah.Lib.DataDefinitionInput
                             if ((decimal?)intVal < owner.MinValue)
                             {
                                 intVal = null;
-                                AddError(nameof(Text), $"Too low, Min: {((int)owner.MinValue):G}");
+                                AddError(nameof(Text), $"Too low, Min: {owner.MinValue:G}");
                             }
                             else if ((decimal?)intVal > owner.MaxValue)
                             {
                                 intVal = null;
-                                AddError(nameof(Text), $"Too high, Max: {((int)owner.MaxValue):G}");
+                                AddError(nameof(Text), $"Too high, Max: {owner.MaxValue:G}");
                             }
                         }
                     }

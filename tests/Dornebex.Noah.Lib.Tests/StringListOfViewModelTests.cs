@@ -15,10 +15,13 @@ namespace Dornebex.Noah.Lib.Tests
         {
             var model = Integers("#1: 5, #2: 007");
 
+            Assert.Equal(2, model.ItemsCount);
             Assert.Equal(new[] { "#1", "#2" }, model.Items.Select(x => x.Label));
             Assert.Equal("#1: 5, #2: 7", model.GetValue(out var hasErrors));
             Assert.False(hasErrors);
             Assert.Equal(2, model.ItemsCount);
+            model.ParseValue("#1: 9", false);
+            Assert.Equal(1, model.ItemsCount);
         }
 
         [Fact]
@@ -39,6 +42,7 @@ namespace Dornebex.Noah.Lib.Tests
             Assert.Equal(new[] { "Invalid value" }, model.Items[1].GetErrors("Text").Cast<string>());
             Assert.Equal(new[] { "Too high, Max: 10" }, model.Items[2].GetErrors("Text").Cast<string>());
             Assert.Equal(1, model.ItemsCount);
+            Assert.Equal(new[] { "Too high, Max: 10000000000.5" }, Integers("20000000000", maxValue: 10000000000.5m).Items[0].GetErrors("Text").Cast<string>());
 
             Integers("5", minItems: 2).GetValue(out hasErrors);
             Assert.True(hasErrors);
