@@ -121,7 +121,7 @@ namespace Dornebex.Noah.Lib.RawPrinter
             };
 
             bool[,] qrMatrix = qrGenerator.CreateQrCode(data,
-                eccLevel: UtilitiesLibrary.Barcodes.QRCodeGenerator.ECCLevel.L,
+                eccLevel: UtilitiesLibrary.Barcodes.QRCodeGenerator.ECCLevel.M,
                 fnc1: false, isMicroQrCode: false,
                 eciMode: UtilitiesLibrary.Barcodes.QRCodeGenerator.EciMode.Default,
                 version: -1
@@ -159,12 +159,11 @@ namespace Dornebex.Noah.Lib.RawPrinter
             // Posicionar el código QR
             WriteFieldOrigin(startX, startY);
             // Only the magnification is computed. The printer builds its own symbol with
-            // correction M, while the size came from an ECC L matrix, so the printed size can
-            // differ from totalQrSize.
+            // correction M, the level the sizing matrix was made with.
             Write($"^BQN,2,{moduleSize},M,7");  // orientación normal, modelo 2, magnificación, corrección M, máscara 7
 
             // Escribir el contenido del QR
-            WriteLine($"^FDQA,{data}^FS");
+            WriteLine($"^FDMA,{data}^FS");
         }
 
 
@@ -216,8 +215,8 @@ namespace Dornebex.Noah.Lib.RawPrinter
                         WriteLine($"^CF{fontName},{fontHeight}");
                 }
 
-                // No hay width ni fontWidth. No hay justificación que valga
-                if (alignment == 2) alignment = 0;
+                // Sin width no hay columna para ^FB. No hay justificación que valga
+                if (alignment == 2 && width <= 0) alignment = 0;
             }
 
             // Calcular centrado vertical dentro de height

@@ -6,7 +6,7 @@ namespace UtilitiesLibrary.Barcodes
 {
     public class QRCodeGenerator
     {
-        public enum ECCLevel { L }
+        public enum ECCLevel { M }
 
         public enum EciMode { Default }
 

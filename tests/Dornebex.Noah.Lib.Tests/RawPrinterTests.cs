@@ -16,7 +16,7 @@ namespace Dornebex.Noah.Lib.Tests
             document.WriteSetup("1b 41\r\n\t0D0a");
             document.StartPage();
             document.WriteBarcode128("ABC", 0, 10, 150, 50, 3);
-            document.WriteQRCode("HELLO", 0, 0, 100, 100);
+            document.WriteQRCode("https://ex.com/a", 0, 0, 100, 100);
             document.WriteLabel("Left", 10, 20, height: 40, fontName: "0", fontHeight: 20);
             document.WriteLabel("Right", 10, 20, 200, 40, "0", 20, 10, alignment: 1);
             document.WriteLabel("Centre", 10, 20, 200, 40, "0", 20, 40, alignment: 2, maxLines: 2);
@@ -30,7 +30,7 @@ namespace Dornebex.Noah.Lib.Tests
             Assert.Equal(
                 "^XA\n" +
                 "^FO11,10\n^BY2,2,50^BCN,50,Y,N,Y^FDABC^FS\n" +
-                "^FO8,8\n^BQN,2,4,M,7^FDQA,HELLO^FS\n" +
+                "^FO0,0\n^BQN,2,4,M,7^FDMA,https://ex.com/a^FS\n" +
                 "^CF0,20\n^FO10,30,0\n^FDLeft^FS\n" +
                 "^CF0,20,10\n^FO210,30,1\n^FDRight^FS\n" +
                 "^CF0,16,33\n^FO10,30,0\n^FB200,2,0,C,0\n^FDCentre^FS\n" +
