@@ -239,7 +239,7 @@ namespace Dornebex.Noah.Lib
         {
             if (Figure != null)
             {
-                canvas.Children.Remove(Figure);
+                canvas?.Children.Remove(Figure);
             }
             // Clears the file's measurement slot whatever object it currently holds, not only when
             // it is this one.

@@ -191,6 +191,7 @@ namespace Dornebex.Noah.Lib {
                     anotations.MeasurementItems = new List<AnotationMeasurementItem>();
                 }
                 anotations.MeasurementItems.Add(this);
+                this.Measurement = anotations.Measurement;
             }
         }
 
@@ -208,6 +209,7 @@ namespace Dornebex.Noah.Lib {
                 anotations.MeasurementItems.Remove(this);
             }
             ((IAnotationNeedZoomAndPan)this).ZoomAndPanBehavior = null;
+            this.Measurement = null;
         }
 
         /// <summary>

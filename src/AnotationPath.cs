@@ -73,8 +73,12 @@ namespace Dornebex.Noah.Lib {
             this.path.Stroke = new SolidColorBrush(Stroke);
             this.path.StrokeThickness = StrokeThickness;
 
-            // At least one point is required; an empty list, which deserialization can produce,
-            // throws here. Stroke thickness is not scaled by zoom, unlike measurement items.
+            // An empty list, which deserialization can produce, draws nothing. Stroke thickness is
+            // not scaled by zoom, unlike measurement items.
+            if (Points.Count == 0) {
+                this.path.Data = Geometry.Empty;
+                return path;
+            }
             var figure = new PathFigure() {
                 StartPoint = Points[0].GetPoint(),
                 IsClosed = false,

@@ -246,6 +246,7 @@ namespace Dornebex.Noah.Lib
             if (Visual != null)
                 canvas.Children.Remove(Visual);
             anotations?.Regions?.Remove(this);
+            (this as IAnotationNeedZoomAndPan).ZoomAndPanBehavior = null;
         }
 
         public void Redraw()

@@ -167,8 +167,8 @@ namespace Dornebex.Noah.Lib
 				var bmp = new Bitmap(ms);
 
                 if (background != null) {
-					// The background is drawn first and the overlay on top. The 24bpp target drops
-					// alpha.
+					// The background is drawn first and the overlay on top, which is then released
+					// with its stream. The 24bpp target drops alpha.
 					var bmpMix = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 
 					using (var g = Graphics.FromImage(bmpMix)) {
@@ -176,6 +176,8 @@ namespace Dornebex.Noah.Lib
 						g.DrawImage(bmp, 0, 0, width, height);
 						g.Flush();
 					}
+					bmp.Dispose();
+					ms.Dispose();
 					return bmpMix;
 				} else {
 					return bmp;
