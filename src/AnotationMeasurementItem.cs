@@ -151,7 +151,7 @@ namespace Dornebex.Noah.Lib {
         public void Serialize(CustomXmlSerializer xml) {
             xml.WriteString("label", this.Label);
             // Only the label and points are written; Measurement and Z are not saved here.
-            xml.WriteEnumerable<AnotationPoint>("points", this.Points, item => ((ICustomXmlSerializer)item).Serialize(xml), itemElementName: "p");
+            xml.WriteEnumerable<AnotationPoint>("points", this.Points, item => item.Serialize(xml), itemElementName: "p");
         }
 
         /// <summary>

@@ -115,7 +115,7 @@ namespace Dornebex.Noah.Lib {
         public void Serialize(CustomXmlSerializer xml) {
             xml.WriteColor("stroke", this.Stroke);
             xml.WriteDouble("strokeThickness", this.StrokeThickness);
-            xml.WriteEnumerable<AnotationPoint>("points", this.Points, item => ((ICustomXmlSerializer)item).Serialize(xml), itemElementName: "p");
+            xml.WriteEnumerable<AnotationPoint>("points", this.Points, item => item.Serialize(xml), itemElementName: "p");
         }
 
         /// <summary>

@@ -222,18 +222,18 @@ namespace Dornebex.Noah.Lib
 			// Empty collections are not written, and reading them back gives empty lists.
 			if (Arrows != null && Arrows.Count > 0)
 				xml.WriteEnumerable("arrows", Arrows,
-					item => ((ICustomXmlSerializer)item).Serialize(xml), "arrow");
+					item => item.Serialize(xml), "arrow");
 			if (Paths != null && Paths.Count > 0)
 				xml.WriteEnumerable("paths", Paths,
-					item => ((ICustomXmlSerializer)item).Serialize(xml), "path");
+					item => item.Serialize(xml), "path");
 			if (Regions != null && Regions.Count > 0)
 				xml.WriteEnumerable("regions", Regions,
-					item => ((ICustomXmlSerializer)item).Serialize(xml), "region");
+					item => item.Serialize(xml), "region");
 			if (Measurement != null)
 				xml.WriteObject("measurement", Measurement);
 			if (MeasurementItems != null && MeasurementItems.Count > 0)
 				xml.WriteEnumerable("measurementItems", MeasurementItems,
-					item => ((ICustomXmlSerializer)item).Serialize(xml), "item");
+					item => item.Serialize(xml), "item");
 		}
 		public void Deserialize(CustomXmlDeserializer xml, XmlNode node) {
 			// IsEmpty is raised only when emptiness differs before and after reading.
